@@ -1,0 +1,196 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+using Crestron.SimplSharp;
+using Newtonsoft.Json;
+
+namespace CynapBase
+{
+    public class Mirroring
+    {
+        public Publisher MirroringPublisher = new Publisher();
+        private Listener _listener = new Listener();
+
+        #region Command to device MCNAP100/MCNAP16
+
+        private const string GET_MIRRORING_STATUS = "\u0008ËØ\u0000";
+        private const string GET_AUX_OVERRIDE_STATUS = "\u0008Ë×\u0000";
+        private const string GET_AUX_SETTINGS_STATUS = "\u0008Ë[\u0000";
+        private const string SET_MIRRORING_ON = "\tËØ\u0001\u0001";
+        private const string SET_MIRRORING_OFF = "\tËØ\u0001\u0000";
+        #endregion
+
+        #region Events
+        public event EventHandler EventMirroringStatusUpdate;
+        public event EventHandler EventMirroringAUXStatusUpdate;
+        public event EventHandler EventMirroringAUXSettingsUpdate;
+        #endregion
+
+        #region Public Fields
+        public Publisher _publisher;
+        public short gnMirroringStatus;
+        public short gnAUXStatus;
+        public short gnAUXSettings;
+        #endregion
+        #region Private fields
+        private short gnNumber;
+        private short gnSubscribingStatus;
+        public static Dictionary<int, Publisher> subMirroring = new Dictionary<int, Publisher>(); // Use format (Key Int, Value Publisher)
+        #endregion
+
+        #region Public method
+        /// <summary>
+        /// Init
+        /// </summary>
+        /// <param name="nNumber"></param>
+        public void Init(short nNumber)
+        {
+            gnNumber = nNumber;
+            subMirroring.Add(gnNumber, MirroringPublisher);
+        }
+
+
+        /// <summary>
+        /// Subscribe to receive data from Main - Device
+        /// </summary>
+        public void Subscribe()
+        {
+            if (gnSubscribingStatus == 0)
+            {
+                try
+                {
+                    _publisher = ProgramMain.mainMirroring[gnNumber];
+                    _listener.Subscribe(_publisher);
+                    _listener.Response += new EventHandler<RaiseArgs>(ReceiveDataHandler);
+                    MirroringPublisher.RaiseEvent(GET_MIRRORING_STATUS, 2);
+                    MirroringPublisher.RaiseEvent(GET_AUX_OVERRIDE_STATUS, 2);
+                    MirroringPublisher.RaiseEvent(GET_AUX_SETTINGS_STATUS, 2);
+                }
+                catch (Exception e)
+                {
+                    ErrorLog.Error(string.Format("[Mirroring]---[Subscribe] Receive exception Error: {0}\n", e.Message));
+                }
+                gnSubscribingStatus = 1;
+
+            }
+        }
+
+        /// <summary>
+        /// Unsubscribe
+        /// </summary>
+        public void Unsubscribe()
+        {
+            if (gnSubscribingStatus == 1)
+            {
+                try
+                {
+                    _listener.Unsubscribe(_publisher);
+                    _listener.Response -= new EventHandler<RaiseArgs>(ReceiveDataHandler);
+                    MirroringPublisher.RaiseEvent(GET_MIRRORING_STATUS, 5);
+                    MirroringPublisher.RaiseEvent(GET_AUX_OVERRIDE_STATUS, 5);
+                    MirroringPublisher.RaiseEvent(GET_AUX_SETTINGS_STATUS, 5);
+                }
+                catch (Exception e)
+                {
+                    ErrorLog.Error(string.Format("[Mirroring]---[Unsubscribe] Receive exception Error: {0}\n", e.Message));
+                }
+                gnSubscribingStatus = 0;
+            }
+        }
+
+        /// <summary>
+        /// Get/PassToMainQueue
+        /// </summary>
+        /// <param name="sData"></param>
+        private void PassToMainQueue(string sData)
+        {
+            MirroringPublisher.RaiseEvent(sData);
+        }
+        /// <summary>
+        /// Get/PassToMainQueue
+        /// </summary>
+        /// <param name="sData"></param>
+        private void PassToMainQueue(string sData, short nNumber)
+        {
+            MirroringPublisher.RaiseEvent(sData, nNumber);
+        }
+        #endregion
+
+        #region Handle events
+
+        private void ReceiveDataHandler(object sender, RaiseArgs e)
+        {
+            string sData = e.Message;
+            if (sData.StartsWith("\u0008ËØ"))
+            {
+                ProcessMirroringStatusCommand(sData);
+                return;
+            }
+            if (sData.StartsWith("\u0008Ë×"))
+            {
+                ProcessAUXStatusCommand(sData);
+                return;
+            }
+            if (sData.StartsWith("\u0008Ë["))
+            {
+                ProcessAUXSettingsCommand(sData);
+                return;
+            }
+        }
+        #endregion
+        #region ProcessCommands
+        private void ProcessMirroringStatusCommand(string sData)
+        {
+            if (sData.Length >= 5)
+            {
+                byte[] buffer = Encoding.GetEncoding("latin1").GetBytes(sData);
+                gnMirroringStatus = Convert.ToInt16(buffer[4]);
+                EventMirroringStatusUpdate(this, null);
+            }
+        }
+        private void ProcessAUXSettingsCommand(string sData)
+        {
+            if (sData.Length >= 5)
+            {
+                byte[] buffer = Encoding.GetEncoding("latin1").GetBytes(sData);
+                gnAUXSettings = Convert.ToInt16(buffer[4]);
+                EventMirroringAUXSettingsUpdate(this, null);
+            }
+        }
+        private void ProcessAUXStatusCommand(string sData)
+        {
+            if (sData.Length >= 5)
+            {
+                byte[] buffer = Encoding.GetEncoding("latin1").GetBytes(sData);
+                gnAUXStatus = Convert.ToInt16(buffer[4]);
+                EventMirroringAUXStatusUpdate(this, null);
+            }
+        }
+        #endregion
+
+        #region Method
+        public void setMirroringOn()
+        {
+            PassToMainQueue(SET_MIRRORING_ON);
+            PassToMainQueue(GET_MIRRORING_STATUS, 11);
+        }
+
+        public void setMirroringOff()
+        {
+            PassToMainQueue(SET_MIRRORING_OFF);
+            PassToMainQueue(GET_MIRRORING_STATUS, 11);
+        }
+        public void setMirroringToggle()
+        {
+            if (gnMirroringStatus == 0)
+            {
+                setMirroringOn();
+            }
+            else
+            {
+                setMirroringOff();
+            }
+        }
+        #endregion
+    }
+}
