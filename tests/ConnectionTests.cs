@@ -1,0 +1,26 @@
+using Xunit;
+
+namespace CynapBase.Tests
+{
+    // Job 1: connect and log in
+    public class ConnectionTests
+    {
+        [Fact]
+        public void InitConnectsLogsInAndPollsPower()
+        {
+            Rig rig = new Rig();
+            Rig.WaitFor(() => rig.Main.gnPowerStatus == 1 && rig.Count("EventPowerUpdate") > 0);
+            Assert.True(rig.Count("CustomSocketStatus") > 0 && rig.Count("EventLoginUpdate") > 0);
+            Assert.Equal("09CB42080106" + Rig.Hex(Rig.Password), rig.Sent()[0]);
+        }
+
+        [Fact]
+        public void WrongPasswordOnlyRetriesLogin()
+        {
+            Rig rig = new Rig(password: "wrong");
+            Rig.WaitFor(() => rig.Sent().Count >= 2);
+            Assert.All(rig.Sent(), r => Assert.Equal("09CB42070105" + Rig.Hex("wrong"), r));
+            Assert.Equal(0, rig.Count("EventLoginUpdate"));
+        }
+    }
+}
