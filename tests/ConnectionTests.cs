@@ -22,5 +22,23 @@ namespace CynapBase.Tests
             Assert.All(rig.Sent(), r => Assert.Equal("09CB42070105" + Rig.Hex("wrong"), r));
             Assert.Equal(0, rig.Count("EventLoginUpdate"));
         }
+
+        [Fact]
+        public void DroppedLinkReconnectsAndLogsInAgain()
+        {
+            Rig rig = new Rig();
+            rig.WaitForLogin();
+            string login = rig.Sent()[0];
+            rig.Expect(login, Rig.Device.DropLinks);
+            int power = rig.Count("EventPowerUpdate");
+            Rig.WaitFor(() => rig.Count("EventPowerUpdate") > power);
+        }
+
+        [Fact]
+        public void ConnectionTypeOneLogsInOverWss()
+        {
+            Rig rig = new Rig(connectionType: 1);
+            Rig.WaitFor(() => rig.Main.gnPowerStatus == 1 && rig.Count("EventLoginUpdate") > 0);
+        }
     }
 }

@@ -92,21 +92,13 @@ namespace CynapBase.Tests
         }
 
         /// <summary>
-        /// Waits until the device got the request (hex) at least once more than it had
+        /// Does the action, then waits until the device got the request (hex) more often than before
         /// </summary>
-        public void WaitForSent(string request, int more = 1)
+        public void Expect(string request, Action action = null, int more = 1)
         {
             int had = Sent().FindAll(r => r == request).Count;
+            if (action != null) action();
             WaitFor(() => Sent().FindAll(r => r == request).Count >= had + more);
-        }
-
-        /// <summary>
-        /// Seeds a reply whose payload is text: header hex, then the length (bytes) before the text
-        /// </summary>
-        public static void SeedText(string request, string header, int lengthBytes, string text, int extra = 0)
-        {
-            string length = (text.Length + extra).ToString("X" + (2 * lengthBytes));
-            Device.Seed(request + " " + header + length + " " + text);
         }
 
         public static string Hex(string text)

@@ -89,8 +89,8 @@ namespace CynapBase
         private const string GET_PIN_ROOM = "\x08\xCB\x54\x00"; //Tx -> len: 2, command: 203, index: 84
         private const string GET_PIN_BYOD = "\x08\xCB\xE4\x00"; //Tx -> len: 2, command: 203, index: 228
         private const string GET_USER_DATA_STATUS = "\x08\xCB\x8B\x00"; //Tx -> len: 4, command: 203, index: 139
-        private const string GET_USER_DATA_SETTINGS_USB = ""; //Tx -> len: 4, command: 203, index: 235
-        private const string GET_USER_DATA_SETTINGS_INT = ""; //Tx -> len: 4, command: 203, index: 235
+        private const string GET_USER_DATA_SETTINGS_USB = "\x08\xCB\xEB\x01\x06"; //Tx -> len: 4, command: 203, index: 235
+        private const string GET_USER_DATA_SETTINGS_INT = "\x08\xCB\xEB\x01\x07"; //Tx -> len: 4, command: 203, index: 235
         
         //CDM specific commands
         private const string GET_FIRMWARE_STATUS = "\x08\xCC\x1A\x00"; //Tx -> len: 4, command: 204, index: 26
@@ -105,7 +105,7 @@ namespace CynapBase
         private const string SET_POWER_OFF = "\x09\xCB\x0C\x01\x00";
         private const string SET_SNAPSHOT = "\x09\xCB\x32\x00";
         
-        private const string SET_LOAD_USER_SETTINGS = "";
+        private const string SET_LOAD_USER_SETTINGS = "\x09\xCB\x8B\x01\x01";
         private const string SET_CANCEL_USER_SETTINGS = "\x09\xCB\x8B\x01\x00";
         private const string SET_SAVE_USER_SETTINGS = "\x09\xCB\x48\x00";
 
@@ -115,7 +115,7 @@ namespace CynapBase
         private const string SET_FIRMWARE_SKIP = "\x09\xCC\x1b\x00";
 
         private const string SET_WINDOW_OFFICE365_LOCAL = "\x09\xCC\x8F\x01\x00";
-        private const string SET_WINDOW_OFFICE365_USER = "";
+        private const string SET_WINDOW_OFFICE365_USER = "\x09\xCC\x8F\x01\x01";
         
         private const string SET_CLOSE_WINDOW1 = "\x09\xCB\x28\x02\x00\x00";
         private const string SET_CLOSE_WINDOW2 = "\x09\xCB\x28\x02\x01\x00";
@@ -123,15 +123,15 @@ namespace CynapBase
         private const string SET_CLOSE_WINDOW4 = "\x09\xCB\x28\x02\x03\x00";
 
         private const string SET_DROPBOX_CONNECT = "\x09\xCB\x45\x02\x00\x01";
-        private const string SET_GOOGLEDRIVE_CONNECT = "";
-        private const string SET_BOX_CONNECT = "";
-        private const string SET_JIANGUOYUN_CONNECT = "";
-        private const string SET_ONEDRIVE_CONNECT = "";
-        private const string SET_WEBDAV_CONNECT = "";
+        private const string SET_GOOGLEDRIVE_CONNECT = "\x09\xCB\x45\x02\x00\x02";
+        private const string SET_BOX_CONNECT = "\x09\xCB\x45\x02\x00\x03";
+        private const string SET_JIANGUOYUN_CONNECT = "\x09\xCB\x45\x02\x00\x04";
+        private const string SET_ONEDRIVE_CONNECT = "\x09\xCB\x45\x02\x00\x05";
+        private const string SET_WEBDAV_CONNECT = "\x09\xCB\x45\x02\x00\x06";
 
         private const string SET_SPLASH_SCREEN_SHOW = "\x09\xCC\xEE\x01\x00";
 
-        private const string SET_PIP_ON = "";
+        private const string SET_PIP_ON = "\x09\xCD\x07\x01\x01";
         private const string SET_PIP_OFF = "\x09\xCD\x07\x01\x00";
 
         #region Event Handlers
@@ -1856,7 +1856,7 @@ namespace CynapBase
             }
             else
             {
-                addToFrontOfQueue(SET_POWER_ON);
+                CustomSocketSend(SET_POWER_ON);
             }
             addToEndOfQueue(GET_POWER_STATUS);
         }
@@ -1901,11 +1901,11 @@ namespace CynapBase
         {
             if (gnOffice365AccountState == 1)
             {
-                addToFrontOfQueue(SET_WINDOW_OFFICE365_USER);
+                addToFrontOfQueue(SET_WINDOW_OFFICE365_LOCAL);
             }
             else
             {
-                addToFrontOfQueue(SET_WINDOW_OFFICE365_LOCAL);
+                addToFrontOfQueue(SET_WINDOW_OFFICE365_USER);
             }
             addToEndOfQueue(GET_OFFICE365_ACCOUNT_STATE);
         }

@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using Xunit;
+
+namespace CynapBase.Tests
+{
+    // The poll queue that every job rests on
+    public class QueueTests
+    {
+        private static int Count(List<string> sent, string request)
+        {
+            return sent.FindAll(r => r == request).Count;
+        }
+
+        [Fact]
+        public void HighPollsRunMoreOftenThanMediumAndMediumThanLow()
+        {
+            Rig rig = new Rig();
+            rig.Expect("08CB0300", more: 2);
+            List<string> sent = rig.Sent();
+            Assert.True(Count(sent, "08CB8B00") > Count(sent, "08CC5500"));
+            Assert.True(Count(sent, "08CC5500") > Count(sent, "08CB0300"));
+        }
+
+        [Fact]
+        public void UnsubscribeRemovesHighMediumAndLowPolls()
+        {
+            string[] polls = { "08CCD800", "08CCC900", "08CCCC00", "08CCD700", "08CCCD00", "08CB1E00" };
+            Rig rig = new Rig(meeting: true);
+            rig.Expect("08CB1E00");
+            Assert.All(polls, p => Assert.Contains(p, rig.Sent()));
+            rig.Expect("08CB0300", rig.Meeting.Unsubscribe, 2);
+            List<string> sent = rig.Sent();
+            int last = sent.LastIndexOf("08CB0300");
+            int start = sent.IndexOf("08CB8B00", sent.LastIndexOf("08CB0300", last - 1));
+            Assert.All(sent.GetRange(start, last - start), r => Assert.DoesNotContain(r, polls));
+        }
+
+        [Fact]
+        public void TooShortReplyIsIgnored()
+        {
+            Rig rig = new Rig();
+            Rig.WaitFor(() => rig.Main.gnPowerStatus == 1);
+            rig.Expect("08CB0C00", () => Rig.Device.Seed("08CB0C00 08CB0C00"), 2);
+            rig.Expect("08CB0300");
+            Assert.Equal(1, rig.Main.gnPowerStatus);
+        }
+    }
+}
