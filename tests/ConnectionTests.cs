@@ -29,7 +29,7 @@ namespace CynapBase.Tests
             Rig rig = new Rig();
             rig.WaitForLogin();
             string login = rig.Sent()[0];
-            rig.Expect(login, Rig.Device.DropLinks);
+            rig.Expect(login, rig.DropLinks);
             int power = rig.Count("EventPowerUpdate");
             Rig.WaitFor(() => rig.Count("EventPowerUpdate") > power);
         }

@@ -28,11 +28,7 @@ namespace CynapBase.Tests
             Rig rig = new Rig(meeting: true);
             rig.Expect("08CB1E00");
             Assert.All(polls, p => Assert.Contains(p, rig.Sent()));
-            rig.Expect("08CB0300", rig.Meeting.Unsubscribe, 2);
-            List<string> sent = rig.Sent();
-            int last = sent.LastIndexOf("08CB0300");
-            int start = sent.IndexOf("08CB8B00", sent.LastIndexOf("08CB0300", last - 1));
-            Assert.All(sent.GetRange(start, last - start), r => Assert.DoesNotContain(r, polls));
+            Assert.All(rig.CycleAfter(rig.Meeting.Unsubscribe), r => Assert.DoesNotContain(r, polls));
         }
 
         [Fact]

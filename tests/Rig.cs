@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -41,7 +42,7 @@ namespace CynapBase.Tests
             {
                 foreach (EventInfo info in target.GetType().GetEvents())
                 {
-                    string name = info.Name;
+                    string name = target.GetType().Name + "." + info.Name;
                     info.AddEventHandler(target, new EventHandler((sender, e) => { lock (gdEvents) gdEvents[name] = Count(name) + 1; }));
                 }
             }
@@ -56,20 +57,21 @@ namespace CynapBase.Tests
 
         private static CynapDevice.CynapDevice StartDevice()
         {
+            // every test's host keeps polling: enough threads for their blocking sends and receives
+            ThreadPool.SetMinThreads(100, 100);
             CynapDevice.CynapDevice device = new CynapDevice.CynapDevice(Password, null);
             device.Start();
             return device;
         }
 
         /// <summary>
-        /// How often the event fired so far
+        /// How often the event ("Name" or "Class.Name") fired so far
         /// </summary>
         public int Count(string eventName)
         {
             lock (gdEvents)
             {
-                int count;
-                return gdEvents.TryGetValue(eventName, out count) ? count : 0;
+                return gdEvents.Where(e => e.Key == eventName || e.Key.EndsWith("." + eventName)).Sum(e => e.Value);
             }
         }
 
@@ -99,6 +101,24 @@ namespace CynapBase.Tests
             int had = Sent().FindAll(r => r == request).Count;
             if (action != null) action();
             WaitFor(() => Sent().FindAll(r => r == request).Count >= had + more);
+        }
+
+        /// <summary>
+        /// Does the action, then returns what was sent in a whole poll cycle after it: from the first
+        /// high-priority batch after the next box-name poll (low) to the box-name poll after that
+        /// </summary>
+        public List<string> CycleAfter(Action action)
+        {
+            Expect("08CB0300", action, 2);
+            List<string> sent = Sent();
+            int last = sent.LastIndexOf("08CB0300");
+            int start = sent.IndexOf("08CB8B00", sent.LastIndexOf("08CB0300", last - 1));
+            return sent.GetRange(start, last - start);
+        }
+
+        public void DropLinks()
+        {
+            Device.DropLinks(gnFirstLink);
         }
 
         public static string Hex(string text)

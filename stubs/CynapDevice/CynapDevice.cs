@@ -23,7 +23,7 @@ namespace CynapDevice
         private readonly TextWriter gwLog;
         private readonly Dictionary<string, byte[]> gdReplies = new Dictionary<string, byte[]>();
         private readonly List<KeyValuePair<int, string>> glRequests = new List<KeyValuePair<int, string>>();
-        private readonly List<TcpClient> glLinks = new List<TcpClient>();
+        private readonly Dictionary<TcpClient, int> glLinks = new Dictionary<TcpClient, int>();
         private X509Certificate2 gcCertificate;
 
         /// <summary>
@@ -73,12 +73,17 @@ namespace CynapDevice
             }
         }
 
-        public void DropLinks()
+        /// <summary>
+        /// Drops the open links numbered fromConnection and after
+        /// </summary>
+        public void DropLinks(int fromConnection)
         {
             lock (glLinks)
             {
-                foreach (TcpClient link in glLinks) link.Close();
-                glLinks.Clear();
+                foreach (KeyValuePair<TcpClient, int> link in glLinks)
+                {
+                    if (link.Value >= fromConnection) link.Key.Close();
+                }
             }
         }
 
@@ -101,8 +106,8 @@ namespace CynapDevice
             int number;
             lock (glLinks)
             {
-                glLinks.Add(link);
                 number = Connections++;
+                glLinks.Add(link, number);
             }
             try
             {

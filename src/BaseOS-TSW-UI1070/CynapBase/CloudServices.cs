@@ -177,8 +177,8 @@ namespace CynapBase
 			{
 				Byte[] bytes = System.Text.Encoding.GetEncoding("latin1").GetBytes(sData);
 
-				gnDropboxMode		= bytes[5];
-				gnGoogleDriveMode   = bytes[4];
+				gnDropboxMode		= bytes[4];
+				gnGoogleDriveMode   = bytes[5];
 				gnBoxMode		    = bytes[6];
 				gnJianguoyunMode    = bytes[7];
 				gnOneDriveMode		= bytes[8];
