@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Xunit;
 
 namespace CynapBase.Tests
@@ -27,10 +26,8 @@ namespace CynapBase.Tests
             SystemTests.SeedUserData(6, 1, 0);
             Rig rig = new Rig();
             Rig.WaitFor(() => rig.Main.gnUserDataOffice365 == 1);
-            rig.Expect("09CB8B0101", () => rig.Main.sendUserSettingsLoad(1));
-            List<string> sent = rig.Sent();
-            Assert.Equal("09CC540100", sent[sent.LastIndexOf("09CB8B0101") - 1]);
-            rig.Expect("09CC540101", () => rig.Main.sendUserSettingsLoad(0));
+            rig.Expect("09CC540100,09CB8B0101,08CB8B00", () => rig.Main.sendUserSettingsLoad(1));
+            rig.Expect("09CC540101,09CB8B0101,08CB8B00", () => rig.Main.sendUserSettingsLoad(0));
             rig.Expect("09CB8B0100", rig.Main.sendUserSettingsCancel);
             rig.Expect("09CB4800", rig.Main.sendUserSettingsSave);
         }
@@ -57,9 +54,7 @@ namespace CynapBase.Tests
             rig.Expect("09CB3200", rig.Main.sendTakeSnapshot);
             rig.Expect("09CC1B00", rig.Main.sendHideFirmware);
             rig.Expect("09CCEE0100", rig.Main.sendSplahScreenOn);
-            rig.Expect("09CB28020000", rig.Main.sendCloseWindows);
-            List<string> sent = rig.Sent();
-            Assert.Equal(new[] { "09CB28020300", "09CB28020200", "09CB28020100", "09CB28020000" }, sent.GetRange(sent.LastIndexOf("09CB28020300"), 4));
+            rig.Expect("09CB28020300,09CB28020200,09CB28020100,09CB28020000", rig.Main.sendCloseWindows);
         }
 
         [Fact]

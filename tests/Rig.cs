@@ -94,13 +94,22 @@ namespace CynapBase.Tests
         }
 
         /// <summary>
-        /// Does the action, then waits until the device got the request (hex) more often than before
+        /// Does the action, then waits until the device got the requests (hex, "A,B" for A right before B)
+        /// more often than before
         /// </summary>
-        public void Expect(string request, Action action = null, int more = 1)
+        public void Expect(string requests, Action action = null, int more = 1)
         {
-            int had = Sent().FindAll(r => r == request).Count;
+            int had = Occurrences(requests);
             if (action != null) action();
-            WaitFor(() => Sent().FindAll(r => r == request).Count >= had + more);
+            WaitFor(() => Occurrences(requests) >= had + more);
+        }
+
+        private int Occurrences(string requests)
+        {
+            string sent = "," + string.Join(",", Sent()) + ",";
+            int count = 0;
+            for (int i = sent.IndexOf("," + requests + ","); i >= 0; i = sent.IndexOf("," + requests + ",", i + 1)) count++;
+            return count;
         }
 
         /// <summary>
