@@ -13,7 +13,6 @@ namespace Crestron.SimplSharp
     public class CTimer : IDisposable
     {
         private readonly Timer gtTimer;
-        private bool gnDisposed;
 
         public CTimer(CTimerCallbackFunction callbackFunction, object userSpecific, long dueTime, long repeatPeriod)
         {
@@ -32,24 +31,17 @@ namespace Crestron.SimplSharp
 
         public void Stop()
         {
-            Reset(Timeout.Infinite, Timeout.Infinite);
+            gtTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         public void Reset(long dueTime, long repeatPeriod)
         {
-            lock (gtTimer)
-            {
-                if (!gnDisposed) gtTimer.Change(dueTime, repeatPeriod);
-            }
+            gtTimer.Change(dueTime, repeatPeriod);
         }
 
         public void Dispose()
         {
-            lock (gtTimer)
-            {
-                gnDisposed = true;
-                gtTimer.Dispose();
-            }
+            gtTimer.Dispose();
         }
     }
 
