@@ -43,7 +43,7 @@ namespace CynapBase.Tests
                 foreach (EventInfo info in target.GetType().GetEvents())
                 {
                     string name = target.GetType().Name + "." + info.Name;
-                    info.AddEventHandler(target, new EventHandler((sender, e) => { lock (gdEvents) gdEvents[name] = Count(name) + 1; }));
+                    info.AddEventHandler(target, new EventHandler((sender, e) => { lock (gdEvents) gdEvents[name] = gdEvents.GetValueOrDefault(name) + 1; }));
                 }
             }
             gnFirstLink = Device.Connections;
