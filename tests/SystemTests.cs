@@ -13,7 +13,7 @@ namespace CynapBase.Tests
                 + "{'onedrive':{'status':#}},{'webdav':{'status':%}}]}").Replace('\'', '"').Replace("#", on.ToString()).Replace("%", off.ToString());
         }
 
-        public static void SeedUserData(int source, int on, int off)
+        internal static void SeedUserData(int source, int on, int off)
         {
             string json = UserData(on, off);
             Rig.Device.Seed(string.Format("08CBEB010{0} 0CCBEB{1:X4}0{0}{2:X4} {3}", source, json.Length + 3, json.Length, json));
