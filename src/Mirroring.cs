@@ -65,12 +65,12 @@ namespace CynapBase
                     MirroringPublisher.RaiseEvent(GET_MIRRORING_STATUS, 2);
                     MirroringPublisher.RaiseEvent(GET_AUX_OVERRIDE_STATUS, 2);
                     MirroringPublisher.RaiseEvent(GET_AUX_SETTINGS_STATUS, 2);
+                    gnSubscribingStatus = 1;
                 }
                 catch (Exception e)
                 {
                     ErrorLog.Error(string.Format("[Mirroring]---[Subscribe] Receive exception Error: {0}\n", e.Message));
                 }
-                gnSubscribingStatus = 1;
 
             }
         }

@@ -35,6 +35,16 @@ namespace CynapBase.Tests
         }
 
         [Fact]
+        public void RefusedConnectionIsRetried()
+        {
+            Rig.Device.Refusing = true;
+            Rig rig = new Rig();
+            Rig.WaitFor(() => rig.Count("CustomSocketStatus") > 0);
+            Rig.Device.Refusing = false;
+            rig.WaitForLogin();
+        }
+
+        [Fact]
         public void ConnectionTypeOneLogsInOverWss()
         {
             Rig rig = new Rig(connectionType: 1);

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using Xunit;
 
 namespace CynapBase.Tests
@@ -39,6 +41,23 @@ namespace CynapBase.Tests
             rig.Expect("08CB0C00", () => Rig.Device.Seed("08CB0C00 08CB0C00"), 2);
             rig.Expect("08CB0300");
             Assert.Equal(1, rig.Main.gnPowerStatus);
+        }
+
+        [Fact]
+        public void CommandsAddedWhileTheDequeueCopiesThemThrowNothing()
+        {
+            Rig rig = new Rig();
+            rig.WaitForLogin();
+            TextWriter error = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(TextWriter.Synchronized(log));
+            int sent = rig.Sent().Count;
+            while (rig.Sent().Count < sent + 10)
+            {
+                for (int i = 0; i < 1000; i++) rig.Main.sendTakeSnapshot();
+            }
+            Console.SetError(error);
+            Assert.DoesNotContain("Collection was modified", log.ToString());
         }
     }
 }

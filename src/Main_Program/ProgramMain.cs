@@ -555,7 +555,7 @@ namespace CynapBase
             else
             {
                 tConnection.Dispose();
-                tConnection = new CTimer(ConnectionCycle, null, 0, 5000);
+                tConnection = new CTimer(ConnectionCycle, null, 5000, 5000);
             }
         }
         private void ConnectionCycle(object obj)
@@ -567,10 +567,10 @@ namespace CynapBase
             }
             else
             {
-                ////Initiate connection to cynap device if not already connected
-                SocketConnectClient();
                 ////gnConnectionCycleCounter stops things happening too frequently
                 tConnection.Dispose();
+                ////Initiate connection to cynap device if not already connected
+                SocketConnectClient();
             }
         }
         public void StartLogin()
@@ -808,12 +808,16 @@ namespace CynapBase
                 catch (Exception ex)
                 {
                     ErrorLog.Error("[ProgramMain]---[CustomSocketSend]Receive exception Error: {0}", ex.Message);
-                    return 0;
+                    if (tDequeue != null)
+                    {
+                        tDequeue.Reset(100, DeQueueDelay);
+                    }
+                    return -5;
                 }
             }
             else
             {
-                if (!client.Connected)
+                if (client != null && !client.Connected)
                 {
                     SocketStatusTrigger(0);
                 }
@@ -831,8 +835,8 @@ namespace CynapBase
                     client.Disconnect();
                     client.Dispose();
 
-                    tHeartbeat.Dispose();
-                    tDequeue.Dispose();
+                    if (tHeartbeat != null) tHeartbeat.Dispose();
+                    if (tDequeue != null) tDequeue.Dispose();
 
                     gnPowerStatus = 0;
                     SocketGetStatus = 0;
@@ -864,8 +868,8 @@ namespace CynapBase
                 ErrorLog.Error("[ProgramMain]---[Disconnect] Exception Error: {0}", e.Message);
                 client.Disconnect();
                 client.Dispose();
-                tHeartbeat.Dispose();
-                tDequeue.Dispose();
+                if (tHeartbeat != null) tHeartbeat.Dispose();
+                if (tDequeue != null) tDequeue.Dispose();
                 gnPowerStatus = 0;
                 SocketGetStatus = 0;
                 SocketStatusTrigger(10);
@@ -1276,61 +1280,64 @@ namespace CynapBase
             }
             else
             {
-                if (Queue.Count == 0)
-                {
-                    gnDequeueCycleCounter = gnDequeueCycleCounter + 1;
-                    switch (gnDequeueCycleCounter)
-                    {
-                        case 1:
-                            addToQueueHigh();
-                            break;
-                        case 2:
-                            addToQueueMed();
-                            break;
-                        case 3:
-                            addToQueueHigh();
-                            break;
-                        case 4:
-                            addToQueueMed();
-                            break;
-                        case 5:
-                            addToQueueHigh();
-                            break;
-                        case 6:
-                            addToQueueLow();
-                            break;
-                        default:
-                            gnDequeueCycleCounter = 0;
-                            break;
-                    }
-
-                }
-                else
-                {
-                    if (Queue.First() != null)
-                    {
-                        string sCmd;
-                        lock (gnQueueBlock)
-                        {
-                            sCmd = Queue.First();
-                            Queue.RemoveFirst();
-                            CustomSocketSend(sCmd);
-                        }
-                    }
-                }
-
-                //add   to back of queue any unsent requests from temp storage area
-                foreach (string sTemp in QueueTemp)
-                {
-                    lock (gnQueueBlock)
-                    {
-                        Queue.AddLast(sTemp);
-                    }
-                }
-                //remove to stop re-add on next cycle
                 lock (gnQueueBlock)
                 {
-                    QueueTemp.Clear();
+                    if (Queue.Count == 0)
+                    {
+                        gnDequeueCycleCounter = gnDequeueCycleCounter + 1;
+                        switch (gnDequeueCycleCounter)
+                        {
+                            case 1:
+                                addToQueueHigh();
+                                break;
+                            case 2:
+                                addToQueueMed();
+                                break;
+                            case 3:
+                                addToQueueHigh();
+                                break;
+                            case 4:
+                                addToQueueMed();
+                                break;
+                            case 5:
+                                addToQueueHigh();
+                                break;
+                            case 6:
+                                addToQueueLow();
+                                break;
+                            default:
+                                gnDequeueCycleCounter = 0;
+                                break;
+                        }
+
+                    }
+                    else
+                    {
+                        if (Queue.First() != null)
+                        {
+                            string sCmd;
+                            lock (gnQueueBlock)
+                            {
+                                sCmd = Queue.First();
+                                Queue.RemoveFirst();
+                                CustomSocketSend(sCmd);
+                            }
+                        }
+                    }
+
+                    //add   to back of queue any unsent requests from temp storage area
+                    foreach (string sTemp in QueueTemp)
+                    {
+                        lock (gnQueueBlock)
+                        {
+                            Queue.AddLast(sTemp);
+                        }
+                    }
+                    //remove to stop re-add on next cycle
+                    lock (gnQueueBlock)
+                    {
+                        QueueTemp.Clear();
+                    }
                 }
             }
         }
@@ -1467,7 +1474,7 @@ namespace CynapBase
         }
         public void ProcessUserDataStatusCommand(string sData)
         {
-            if (sData.Length >= 4)
+            if (sData.Length >= 5)
             {
                 byte[] ReceiveData = Encoding.GetEncoding("latin1").GetBytes(sData);
 
@@ -1495,7 +1502,7 @@ namespace CynapBase
             {
 
 
-                if (sData.Length >= 7)
+                if (sData.Length >= 8)
                 {
                     byte[] ReceiveData = Encoding.GetEncoding("latin1").GetBytes(sData);
 

@@ -31,6 +31,11 @@ namespace CynapDevice
         /// </summary>
         public int Connections { get; private set; }
 
+        /// <summary>
+        /// While set, each new link is closed before the WebSocket handshake
+        /// </summary>
+        public bool Refusing { get; set; }
+
         public CynapDevice(string password, TextWriter log)
         {
             gsPassword = password;
@@ -111,6 +116,7 @@ namespace CynapDevice
             }
             try
             {
+                if (Refusing) return;
                 Stream stream = link.GetStream();
                 if (tls)
                 {

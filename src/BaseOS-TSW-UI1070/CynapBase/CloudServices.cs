@@ -111,13 +111,13 @@ namespace CynapBase
 					
                     CloudServicesPublisher.RaiseEvent(GET_CLOUD_STATUS, (Int16)2);
                     CloudServicesPublisher.RaiseEvent(GET_CLOUD_MODE, (Int16)2);
+                    gnSubscribingStatus      = 1;
 					
                 }
                 catch(Exception e)
                 {
                     ErrorLog.Error(string.Format("[CloudServices]---[Subscribe] Receive exception Error: {0}", e.Message) );
                 }	
-                gnSubscribingStatus      = 1;
             }
         }
         public void Unsubscribe() 

@@ -118,12 +118,12 @@ namespace CynapBase
 					vMeetingPublisher.RaiseEvent(GET_VM_MEETING_MODE, (Int16)2); 
 					vMeetingPublisher.RaiseEvent(GET_VM_EXCHANGE_MODE, (Int16)2);
 					vMeetingPublisher.RaiseEvent(GET_TIMEFORMAT, (Int16)3);
+                    gnSubscribingStatus      = 1;
 				}
 				catch(Exception e)
 				{
 						 ErrorLog.Error(string.Format("[vMeeting]---[Subscribe] Receive exception Error: {0}", e.Message) );
 				}	
-                gnSubscribingStatus      = 1;
             }
 		}
 		

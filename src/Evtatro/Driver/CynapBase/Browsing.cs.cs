@@ -269,12 +269,12 @@ namespace CynapBase
             		BrowsingPublisher.RaiseEvent(GET_UPLOAD_LIST, 2);
         			BrowsingPublisher.RaiseEvent(GET_CLOUD_STATUS, 2);
 					BrowsingPublisher.RaiseEvent(GET_MOUNTS_LIST, 3);
+                    gnSubscribingStatus = 1;
                 }
                 catch (Exception e)
                 {
                     ErrorLog.Error("[Browsing]---[Subscribe] Receive exception Error: {0}",e.Message);
                 }
-                gnSubscribingStatus = 1;
             }
         }
         public void Unsubscribe()
@@ -412,9 +412,10 @@ namespace CynapBase
             if (sData.Length >= 5)
             {
                 string sJSONData = sData.Substring(5, sData.Length - 5);
+                short nLastUploads = gnUploads;
                 gnUploads = UploadsJSON(sJSONData);
                
-                if(gnUploads > 0)
+                if(gnUploads > 0 || nLastUploads > 0)
                 {
                     EventBrowsingUploadUpdate(this, null);
                 }
@@ -427,9 +428,10 @@ namespace CynapBase
             if (sData.Length >= 5)
             {
                 string sJSONData = sData.Substring(5, sData.Length - 5);
+                short nLastDownloads = gnDownloads;
                 gnDownloads = DownloadsJSON(sJSONData);
                 
-                if(gnDownloads > 0)
+                if(gnDownloads > 0 || nLastDownloads > 0)
                 {
                     EventBrowsingDownloadUpdate(this, null);
                 }
@@ -439,7 +441,7 @@ namespace CynapBase
         // Process Cloud Status Data
         private void ProcessCloudStatusData(string sData)
         {
-            if(sData.Length >= 5)
+            if(sData.Length >= 10)
             {
                 byte[] strdata = System.Text.Encoding.GetEncoding("latin1").GetBytes(sData);
                 
@@ -649,7 +651,7 @@ namespace CynapBase
                 {
                     JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings();
                     jsonSerializerSettings.NullValueHandling = NullValueHandling.Ignore;
-                    Mounts = JsonConvert.DeserializeObject<List<MountData>>(sJSONMountData);
+                    Mounts = JsonConvert.DeserializeObject<List<MountData>>(sJSONMountData, jsonSerializerSettings);
                     MountCount = Convert.ToInt16(Mounts.Count);
                 }
                 catch (Exception e)
@@ -717,7 +719,7 @@ namespace CynapBase
                 {
                     JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings();
                     jsonSerializerSettings.NullValueHandling = NullValueHandling.Ignore;
-                    Paths = JsonConvert.DeserializeObject<List<PathData>>(sJSONPathData);
+                    Paths = JsonConvert.DeserializeObject<List<PathData>>(sJSONPathData, jsonSerializerSettings);
 
                      PathCount = Convert.ToInt16(Paths.Count);
                      oldPathCount = Convert.ToInt16(oldPaths.Count);
@@ -732,7 +734,7 @@ namespace CynapBase
                                 {
                                     if(Paths[i].Preload == oldPaths[i].Preload)
                                     {
-                                        if(Paths[i].DownloadStatus == oldPaths[i].DownloadStatus)
+                                        if(Paths[i].DownloadStatus == oldPaths[i].DownloadStatus && JsonConvert.SerializeObject(Paths[i]) == JsonConvert.SerializeObject(oldPaths[i]))
                                         {
                                         }
                                         else
@@ -795,7 +797,7 @@ namespace CynapBase
                 {
                     JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings();
                     jsonSerializerSettings.NullValueHandling = NullValueHandling.Ignore;
-                    Downloads = JsonConvert.DeserializeObject<List<DownloadData>>(sJSONDownloadData);
+                    Downloads = JsonConvert.DeserializeObject<List<DownloadData>>(sJSONDownloadData, jsonSerializerSettings);
 
                     for(int i=0; i<Downloads.Count;i++)
                     {
@@ -850,7 +852,7 @@ namespace CynapBase
                 {
                     JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings();
                     jsonSerializerSettings.NullValueHandling = NullValueHandling.Ignore;
-                    Uploads = JsonConvert.DeserializeObject<List<UploadData>>(sJSONUploadData);
+                    Uploads = JsonConvert.DeserializeObject<List<UploadData>>(sJSONUploadData, jsonSerializerSettings);
 
                     for(int i=0; i<Uploads.Count;i++)
                     {
