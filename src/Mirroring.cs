@@ -13,11 +13,11 @@ namespace CynapBase
 
         #region Command to device MCNAP100/MCNAP16
 
-        private const string GET_MIRRORING_STATUS = "\u0008ËØ\u0000";
-        private const string GET_AUX_OVERRIDE_STATUS = "\u0008Ë×\u0000";
-        private const string GET_AUX_SETTINGS_STATUS = "\u0008Ë[\u0000";
-        private const string SET_MIRRORING_ON = "\tËØ\u0001\u0001";
-        private const string SET_MIRRORING_OFF = "\tËØ\u0001\u0000";
+        private const string GET_MIRRORING_STATUS = "\x08\xCB\xD8\x00";
+        private const string GET_AUX_OVERRIDE_STATUS = "\x08\xCB\xD7\x00";
+        private const string GET_AUX_SETTINGS_STATUS = "\x08\xCB\x5B\x00";
+        private const string SET_MIRRORING_ON = "\x09\xCB\xD8\x01\x01";
+        private const string SET_MIRRORING_OFF = "\x09\xCB\xD8\x01\x00";
         #endregion
 
         #region Events
@@ -121,17 +121,17 @@ namespace CynapBase
         private void ReceiveDataHandler(object sender, RaiseArgs e)
         {
             string sData = e.Message;
-            if (sData.StartsWith("\u0008ËØ"))
+            if (sData.StartsWith("\x08\xCB\xD8"))
             {
                 ProcessMirroringStatusCommand(sData);
                 return;
             }
-            if (sData.StartsWith("\u0008Ë×"))
+            if (sData.StartsWith("\x08\xCB\xD7"))
             {
                 ProcessAUXStatusCommand(sData);
                 return;
             }
-            if (sData.StartsWith("\u0008Ë["))
+            if (sData.StartsWith("\x08\xCB\x5B"))
             {
                 ProcessAUXSettingsCommand(sData);
                 return;
@@ -144,7 +144,7 @@ namespace CynapBase
             if (sData.Length >= 5)
             {
                 byte[] buffer = Encoding.GetEncoding("latin1").GetBytes(sData);
-                gnMirroringStatus = Convert.ToInt16(buffer[4]);
+                gnMirroringStatus = buffer[4];
                 EventMirroringStatusUpdate(this, null);
             }
         }
@@ -153,7 +153,7 @@ namespace CynapBase
             if (sData.Length >= 5)
             {
                 byte[] buffer = Encoding.GetEncoding("latin1").GetBytes(sData);
-                gnAUXSettings = Convert.ToInt16(buffer[4]);
+                gnAUXSettings = buffer[4];
                 EventMirroringAUXSettingsUpdate(this, null);
             }
         }
@@ -162,7 +162,7 @@ namespace CynapBase
             if (sData.Length >= 5)
             {
                 byte[] buffer = Encoding.GetEncoding("latin1").GetBytes(sData);
-                gnAUXStatus = Convert.ToInt16(buffer[4]);
+                gnAUXStatus = buffer[4];
                 EventMirroringAUXStatusUpdate(this, null);
             }
         }
