@@ -263,12 +263,12 @@ namespace CynapBase
 					_listener.Subscribe(_publisher);
 					_listener.Response += new EventHandler<RaiseArgs>(ReceiveDataHandler);
 					//START POLLING
-					BrowsingPublisher.RaiseEvent(GET_UPLOAD_STATUS, 1);
-            		BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_STATUS, 1);
-            		BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_LIST, 2);
-            		BrowsingPublisher.RaiseEvent(GET_UPLOAD_LIST, 2);
-        			BrowsingPublisher.RaiseEvent(GET_CLOUD_STATUS, 2);
-					BrowsingPublisher.RaiseEvent(GET_MOUNTS_LIST, 3);
+					BrowsingPublisher.RaiseEvent(GET_UPLOAD_STATUS, (short)ReceiveType.pollHighAdd);
+            		BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_STATUS, (short)ReceiveType.pollHighAdd);
+            		BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_LIST, (short)ReceiveType.pollMedAdd);
+            		BrowsingPublisher.RaiseEvent(GET_UPLOAD_LIST, (short)ReceiveType.pollMedAdd);
+        			BrowsingPublisher.RaiseEvent(GET_CLOUD_STATUS, (short)ReceiveType.pollMedAdd);
+					BrowsingPublisher.RaiseEvent(GET_MOUNTS_LIST, (short)ReceiveType.pollLowAdd);
                     gnSubscribingStatus = 1;
                 }
                 catch (Exception e)
@@ -285,12 +285,12 @@ namespace CynapBase
                 {
 					_listener.Unsubscribe(_publisher);
 					_listener.Response -= new EventHandler<RaiseArgs>(ReceiveDataHandler);
-					BrowsingPublisher.RaiseEvent(GET_UPLOAD_STATUS, 4);
-					BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_STATUS, 4);
-					BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_LIST, 5);
-					BrowsingPublisher.RaiseEvent(GET_UPLOAD_LIST, 5);
-					BrowsingPublisher.RaiseEvent(GET_CLOUD_STATUS, 5);
-					BrowsingPublisher.RaiseEvent(GET_MOUNTS_LIST, 6);
+					BrowsingPublisher.RaiseEvent(GET_UPLOAD_STATUS, (short)ReceiveType.pollHighRemove);
+					BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_STATUS, (short)ReceiveType.pollHighRemove);
+					BrowsingPublisher.RaiseEvent(GET_DOWNLOAD_LIST, (short)ReceiveType.pollMedRemove);
+					BrowsingPublisher.RaiseEvent(GET_UPLOAD_LIST, (short)ReceiveType.pollMedRemove);
+					BrowsingPublisher.RaiseEvent(GET_CLOUD_STATUS, (short)ReceiveType.pollMedRemove);
+					BrowsingPublisher.RaiseEvent(GET_MOUNTS_LIST, (short)ReceiveType.pollLowRemove);
                 }
                 catch (Exception e)
                 {
@@ -554,7 +554,7 @@ namespace CynapBase
 
             String sData = SET_CLOUD_UPLOAD + (char)byteRead[1] + (char)byteRead[0] + sType + "\x01" + sDrive + sFilePath ;
             PassToMainQueue(sData);
-            PassToMainQueue(GET_UPLOAD_STATUS, 11);
+            PassToMainQueue(GET_UPLOAD_STATUS, (short)ReceiveType.addToQueueEnd);
         }
 
         // Public function to set upload
@@ -566,7 +566,7 @@ namespace CynapBase
             String sData = SET_FILE_UPLOAD + (char)byteRead[1] + (char)byteRead[0] + ("\x01") + (char)(sFilePath.Length >> 8) + (char)sFilePath.Length + sFilePath + (char)(sNetDrive.Length >> 8)
 			+ (char)sNetDrive.Length + sNetDrive;
             PassToMainQueue(sData);
-            PassToMainQueue(GET_UPLOAD_STATUS, 11);
+            PassToMainQueue(GET_UPLOAD_STATUS, (short)ReceiveType.addToQueueEnd);
         }
 
         // Public function to set upload
@@ -577,7 +577,7 @@ namespace CynapBase
 
             String sData = SET_FILE_UPLOAD + (char)byteRead[1] + (char)byteRead[0] + sDrive + sFilePath ;
             PassToMainQueue(sData);
-            PassToMainQueue(GET_UPLOAD_STATUS, 11);
+            PassToMainQueue(GET_UPLOAD_STATUS, (short)ReceiveType.addToQueueEnd);
         }
 
         // Public function to set uploadto USB
@@ -588,43 +588,43 @@ namespace CynapBase
 
             String sData = SET_USB_UPLOAD + (char)byteRead[1] + (char)byteRead[0] + sDrive + sFilePath ;
             PassToMainQueue(sData);
-            PassToMainQueue(GET_UPLOAD_STATUS, 11);
+            PassToMainQueue(GET_UPLOAD_STATUS, (short)ReceiveType.addToQueueEnd);
         }
 
         public void setShowUserData()
 			{
-						PassToMainQueue("show user data popup", 21);
+						PassToMainQueue("show user data popup", (short)ReceiveType.showUserDataSettings);
 			}
 
 		public void setShowBoxLogin()
 			{
-						PassToMainQueue("show box login popup", 31);
+						PassToMainQueue("show box login popup", (short)ReceiveType.showBoxLoginPage);
 			}
 
 		public void setShowJiangouyunLogin()
 			{
-						PassToMainQueue("show box login popup", 33);
+						PassToMainQueue("show box login popup", (short)ReceiveType.showJianguoyunLoginPage);
 			}
 
 		public void setShowWebDAVLogin()
 			{
-						PassToMainQueue("show box login popup", 35);
+						PassToMainQueue("show box login popup", (short)ReceiveType.showWebDAVLoginPage);
 			}
 		
 		public void setConnectCloudDrive(short nCloudDrive)
 			{
 					switch(nCloudDrive)
 					{
-						case 36:
-							PassToMainQueue("connect dropbox", 36);
+						case (short)ReceiveType.connectDropbox:
+							PassToMainQueue("connect dropbox", (short)ReceiveType.connectDropbox);
 						break;
 						
-						case 37:
-							PassToMainQueue("connect google drive", 37);
+						case (short)ReceiveType.connectGoogleDrive:
+							PassToMainQueue("connect google drive", (short)ReceiveType.connectGoogleDrive);
 						break;
 						
-						case 38:
-							PassToMainQueue("connect OneDrive", 38);
+						case (short)ReceiveType.connectOneDrive:
+							PassToMainQueue("connect OneDrive", (short)ReceiveType.connectOneDrive);
 						break;
 					}
 			}

@@ -109,8 +109,8 @@ namespace CynapBase
                     _listener.Subscribe(_publisher);
                     _listener.Response += new EventHandler<RaiseArgs>(ReceiveDataHandler);	
 					
-                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_STATUS, (Int16)2);
-                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_MODE, (Int16)2);
+                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_STATUS, (Int16)ReceiveType.pollMedAdd);
+                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_MODE, (Int16)ReceiveType.pollMedAdd);
                     gnSubscribingStatus      = 1;
 					
                 }
@@ -129,8 +129,8 @@ namespace CynapBase
                     _listener.Unsubscribe(_publisher);
                     _listener.Response -= new EventHandler<RaiseArgs>(ReceiveDataHandler);	
 
-                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_STATUS, (Int16)5);
-                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_MODE, (Int16)5);
+                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_STATUS, (Int16)ReceiveType.pollMedRemove);
+                    CloudServicesPublisher.RaiseEvent(GET_CLOUD_MODE, (Int16)ReceiveType.pollMedRemove);
 					
                 }
                 catch(Exception e)
@@ -218,13 +218,13 @@ namespace CynapBase
 
 				switch(gnCloudLoginRequest)
 				{
-					case 36:
+					case (Int16)ReceiveType.connectDropbox:
 						PassToMainQueue(SET_DROPBOX_CONNECT);
 						return;
-					case 37:
+					case (Int16)ReceiveType.connectGoogleDrive:
 						PassToMainQueue(SET_GOOGLEDRIVE_CONNECT);
 						return;
-					case 38:
+					case (Int16)ReceiveType.connectOneDrive:
 						PassToMainQueue(SET_ONEDRIVE_CONNECT);
 						return;
 					default:
@@ -256,8 +256,8 @@ namespace CynapBase
 												(char)user.Length 	+ 	user +
 												(char)password.Length 	+ 	password;
 			PassToMainQueue(temp);
-			PassToMainQueue(SET_BOX_CONNECT, (Int16)11);
-			PassToMainQueue(GET_CLOUD_STATUS, (Int16)11);
+			PassToMainQueue(SET_BOX_CONNECT, (Int16)ReceiveType.addToQueueEnd);
+			PassToMainQueue(GET_CLOUD_STATUS, (Int16)ReceiveType.addToQueueEnd);
 		}
 		
 		public void sendJianguoyunLogin(String user, String password)
@@ -271,8 +271,8 @@ namespace CynapBase
 												(char)user.Length 	+ 	user +
 												(char)password.Length 	+ 	password;
 			PassToMainQueue(temp);
-			PassToMainQueue(SET_JIANGUOYUN_CONNECT, (Int16)11);
-			PassToMainQueue(GET_CLOUD_STATUS, (Int16)11);
+			PassToMainQueue(SET_JIANGUOYUN_CONNECT, (Int16)ReceiveType.addToQueueEnd);
+			PassToMainQueue(GET_CLOUD_STATUS, (Int16)ReceiveType.addToQueueEnd);
 		}
 		
 		public void sendWebDAVLogin(String user, String password)
@@ -286,8 +286,8 @@ namespace CynapBase
 												(char)user.Length 	+ 	user +
 												(char)password.Length 	+ 	password;
 			PassToMainQueue(temp);
-			PassToMainQueue(SET_WEBDAV_CONNECT, (Int16)11);
-			PassToMainQueue(GET_CLOUD_STATUS, (Int16)11);
+			PassToMainQueue(SET_WEBDAV_CONNECT, (Int16)ReceiveType.addToQueueEnd);
+			PassToMainQueue(GET_CLOUD_STATUS, (Int16)ReceiveType.addToQueueEnd);
 		}
 		public void sendDropboxDisconnect()
 		{

@@ -62,9 +62,9 @@ namespace CynapBase
                     _publisher = ProgramMain.mainMirroring[gnNumber];
                     _listener.Subscribe(_publisher);
                     _listener.Response += new EventHandler<RaiseArgs>(ReceiveDataHandler);
-                    MirroringPublisher.RaiseEvent(GET_MIRRORING_STATUS, 2);
-                    MirroringPublisher.RaiseEvent(GET_AUX_OVERRIDE_STATUS, 2);
-                    MirroringPublisher.RaiseEvent(GET_AUX_SETTINGS_STATUS, 2);
+                    MirroringPublisher.RaiseEvent(GET_MIRRORING_STATUS, (short)ReceiveType.pollMedAdd);
+                    MirroringPublisher.RaiseEvent(GET_AUX_OVERRIDE_STATUS, (short)ReceiveType.pollMedAdd);
+                    MirroringPublisher.RaiseEvent(GET_AUX_SETTINGS_STATUS, (short)ReceiveType.pollMedAdd);
                     gnSubscribingStatus = 1;
                 }
                 catch (Exception e)
@@ -86,9 +86,9 @@ namespace CynapBase
                 {
                     _listener.Unsubscribe(_publisher);
                     _listener.Response -= new EventHandler<RaiseArgs>(ReceiveDataHandler);
-                    MirroringPublisher.RaiseEvent(GET_MIRRORING_STATUS, 5);
-                    MirroringPublisher.RaiseEvent(GET_AUX_OVERRIDE_STATUS, 5);
-                    MirroringPublisher.RaiseEvent(GET_AUX_SETTINGS_STATUS, 5);
+                    MirroringPublisher.RaiseEvent(GET_MIRRORING_STATUS, (short)ReceiveType.pollMedRemove);
+                    MirroringPublisher.RaiseEvent(GET_AUX_OVERRIDE_STATUS, (short)ReceiveType.pollMedRemove);
+                    MirroringPublisher.RaiseEvent(GET_AUX_SETTINGS_STATUS, (short)ReceiveType.pollMedRemove);
                 }
                 catch (Exception e)
                 {
@@ -172,13 +172,13 @@ namespace CynapBase
         public void setMirroringOn()
         {
             PassToMainQueue(SET_MIRRORING_ON);
-            PassToMainQueue(GET_MIRRORING_STATUS, 11);
+            PassToMainQueue(GET_MIRRORING_STATUS, (short)ReceiveType.addToQueueEnd);
         }
 
         public void setMirroringOff()
         {
             PassToMainQueue(SET_MIRRORING_OFF);
-            PassToMainQueue(GET_MIRRORING_STATUS, 11);
+            PassToMainQueue(GET_MIRRORING_STATUS, (short)ReceiveType.addToQueueEnd);
         }
         public void setMirroringToggle()
         {

@@ -371,109 +371,109 @@ namespace CynapBase
         #region Command Event Handler
         private void PollDataHandeling(short CommandType, string Message)
         {
-            if (CommandType == 1)
+            if (CommandType == (short)ReceiveType.pollHighAdd)
             {
                 //1 for high priority polling
                 pollAdd(Message, 1);
             }
-            else if (CommandType == 2)
+            else if (CommandType == (short)ReceiveType.pollMedAdd)
             {
                 //2 for medium priority polling
                 pollAdd(Message, 2);
             }
-            else if (CommandType == 3)
+            else if (CommandType == (short)ReceiveType.pollLowAdd)
             {
 
                 //3 for low priority polling
                 pollAdd(Message, 3);
             }
-            else if (CommandType == 4)
+            else if (CommandType == (short)ReceiveType.pollHighRemove)
             {
                 pollRemove(Message, 1);
             }
-            else if (CommandType == 5)
+            else if (CommandType == (short)ReceiveType.pollMedRemove)
             {
                 pollRemove(Message, 2);
             }
-            else if (CommandType == 6)
+            else if (CommandType == (short)ReceiveType.pollLowRemove)
             {
                 pollRemove(Message, 3);
             }
-            else if (CommandType == 11)
+            else if (CommandType == (short)ReceiveType.addToQueueEnd)
             {
                 //11 for queue end
                 addToEndOfQueue(Message);
             }
-            else if (CommandType == 10)
+            else if (CommandType == (short)ReceiveType.addToQueueStart)
             {
                 //10 for queue front
 
                 addToFrontOfQueue(Message);
             }
-            else if (CommandType == 21)
+            else if (CommandType == (short)ReceiveType.showUserDataSettings)
             {
                 //Stops background polling getting updates from the device. Used by GUI editor to stop background polling from overwriting local settings
                 gnUserDataBypassFlag = true;
                 ProcessUserDataStatusCommand("\x00\x00\x00\x00\x00");
             }
             #region browsing services cloud commands
-            else if (CommandType == 30)//webex regsiter
+            else if (CommandType == (short)ReceiveType.hideBoxLoginPage)
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x1E");
             }
-            else if (CommandType == 31)//webex sign out
+            else if (CommandType == (short)ReceiveType.showBoxLoginPage)
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x1F");
                 else addToFrontOfQueue(SET_BOX_CONNECT);
             }
-            else if (CommandType == 32)//lifesize regsiter
+            else if (CommandType == (short)ReceiveType.hideJianguoyunLoginPage)
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x20");
             }
-            else if (CommandType == 33)//lifesize sign out
+            else if (CommandType == (short)ReceiveType.showJianguoyunLoginPage)
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x21");
                 else addToFrontOfQueue(SET_JIANGUOYUN_CONNECT);
             }
-            else if (CommandType == 34)//zoom register
+            else if (CommandType == (short)ReceiveType.hideWebDAVLoginPage)
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x22");
             }
-            else if (CommandType == 35)//zoom sign out
+            else if (CommandType == (short)ReceiveType.showWebDAVLoginPage)
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x23");
                 else addToFrontOfQueue(SET_WEBDAV_CONNECT);
             }
-            else if (CommandType == 36)//dropbox connect
+            else if (CommandType == (short)ReceiveType.connectDropbox)//dropbox connect
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x24");
                 else addToFrontOfQueue(SET_DROPBOX_CONNECT);
             }
-            else if (CommandType == 37)//googledrive connect
+            else if (CommandType == (short)ReceiveType.connectGoogleDrive)//googledrive connect
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x25");
                 else addToFrontOfQueue(SET_GOOGLEDRIVE_CONNECT);
             }
-            else if (CommandType == 38)//onedrive connect
+            else if (CommandType == (short)ReceiveType.connectOneDrive)//onedrive connect
             {
                 if (amCloudServices) publisherCloudServices.RaiseEvent("\xFF\xFF\xFF\x26");
                 else addToFrontOfQueue(SET_ONEDRIVE_CONNECT);
             }
             #endregion
             #region browsing and favourites, calendar settings
-            else if (CommandType == 60)
+            else if (CommandType == (short)ReceiveType.pressSourceLocal)
             {
                 if (amBrowsing) publisherBrowsing.RaiseEvent("\xFF\xFF\xFE\x01");
             }
-            else if (CommandType == 61)
+            else if (CommandType == (short)ReceiveType.pressSourceCloud)
             {
                 if (amBrowsing) publisherBrowsing.RaiseEvent("\xFF\xFF\xFE\x02");
             }
-            else if (CommandType == 70) //nav gdi, ui rmtwidget calendar show
+            else if (CommandType == (short)ReceiveType.setvMeetingDisplayOn) //nav gdi, ui rmtwidget calendar show
             {
                 gnvMeetingDisplayCalander = 1;
             }
-            else if (CommandType == 71) //nav gdi, ui rmtwidget calendar hide
+            else if (CommandType == (short)ReceiveType.setvMeetingDisplayOff) //nav gdi, ui rmtwidget calendar hide
             {
                 gnvMeetingDisplayCalander = 0;
             }

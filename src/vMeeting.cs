@@ -110,14 +110,14 @@ namespace CynapBase
 					_listener.Subscribe(_publisher);
 					_listener.Response += new EventHandler<RaiseArgs>(ReceiveDataHandler);	
 					
-					vMeetingPublisher.RaiseEvent(GET_VM_DEADLINE, (Int16)1);
-        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_DATA, (Int16)1);
-        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_TIMELEFT, (Int16)1);
+					vMeetingPublisher.RaiseEvent(GET_VM_DEADLINE, (Int16)ReceiveType.pollHighAdd);
+        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_DATA, (Int16)ReceiveType.pollHighAdd);
+        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_TIMELEFT, (Int16)ReceiveType.pollHighAdd);
 					
 					
-					vMeetingPublisher.RaiseEvent(GET_VM_MEETING_MODE, (Int16)2); 
-					vMeetingPublisher.RaiseEvent(GET_VM_EXCHANGE_MODE, (Int16)2);
-					vMeetingPublisher.RaiseEvent(GET_TIMEFORMAT, (Int16)3);
+					vMeetingPublisher.RaiseEvent(GET_VM_MEETING_MODE, (Int16)ReceiveType.pollMedAdd); 
+					vMeetingPublisher.RaiseEvent(GET_VM_EXCHANGE_MODE, (Int16)ReceiveType.pollMedAdd);
+					vMeetingPublisher.RaiseEvent(GET_TIMEFORMAT, (Int16)ReceiveType.pollLowAdd);
                     gnSubscribingStatus      = 1;
 				}
 				catch(Exception e)
@@ -137,13 +137,13 @@ namespace CynapBase
 					_listener.Unsubscribe(_publisher);
 					_listener.Response -= new EventHandler<RaiseArgs>(ReceiveDataHandler);	
 					
-					vMeetingPublisher.RaiseEvent(GET_VM_DEADLINE, (Int16)4);
-        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_DATA, (Int16)4);
-        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_TIMELEFT, (Int16)4);
+					vMeetingPublisher.RaiseEvent(GET_VM_DEADLINE, (Int16)ReceiveType.pollHighRemove);
+        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_DATA, (Int16)ReceiveType.pollHighRemove);
+        			vMeetingPublisher.RaiseEvent(GET_VM_SESSION_TIMELEFT, (Int16)ReceiveType.pollHighRemove);
 					
-					vMeetingPublisher.RaiseEvent(GET_VM_MEETING_MODE, (Int16)5);
-					vMeetingPublisher.RaiseEvent(GET_VM_EXCHANGE_MODE, (Int16)5);
-					vMeetingPublisher.RaiseEvent(GET_TIMEFORMAT, (Int16)6);
+					vMeetingPublisher.RaiseEvent(GET_VM_MEETING_MODE, (Int16)ReceiveType.pollMedRemove);
+					vMeetingPublisher.RaiseEvent(GET_VM_EXCHANGE_MODE, (Int16)ReceiveType.pollMedRemove);
+					vMeetingPublisher.RaiseEvent(GET_TIMEFORMAT, (Int16)ReceiveType.pollLowRemove);
 				}
 				catch(Exception e)
 				{
@@ -288,7 +288,7 @@ namespace CynapBase
         {
 			
 			
-			PassToMainQueue(GET_VM_SESSION_DATA, (Int16)11);
+			PassToMainQueue(GET_VM_SESSION_DATA, (Int16)ReceiveType.addToQueueEnd);
 			vMeetingStartSessionUpdateEvent(this, null); 
 			
         }	
@@ -296,7 +296,7 @@ namespace CynapBase
 		private void ProcessEndPresentation(String sData)
         {
 			
-			PassToMainQueue(GET_VM_SESSION_DATA, (Int16)11);
+			PassToMainQueue(GET_VM_SESSION_DATA, (Int16)ReceiveType.addToQueueEnd);
 			vMeetingPresentationUpdateEvent(this, null); 
 			
         }
@@ -381,11 +381,11 @@ namespace CynapBase
 		{
 			if(vMeetingCalander == 0)
 			{
-				 PassToMainQueue("off", (Int16)71);
+				 PassToMainQueue("off", (Int16)ReceiveType.setvMeetingDisplayOff);
 			}
 			else
 			{
-				 PassToMainQueue("on", (Int16)70);
+				 PassToMainQueue("on", (Int16)ReceiveType.setvMeetingDisplayOn);
 			}
 
 		}
