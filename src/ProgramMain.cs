@@ -81,7 +81,7 @@ namespace CynapBase
         private const int DeQueueDelay = 200; //If poll command not received you can increase this to avoid new command overtake the last one
         
         //Base commands
-        private const string LOGINHEADER = "\x09\u00CBB";
+        private const string LOGINHEADER = "\x09\xCB\x42";
 
         //Common commands
         private const string GET_BOXNAME = "\x08\xCB\x03\x00"; //Tx -> len: 4, command: 203, index: 3
@@ -715,7 +715,7 @@ namespace CynapBase
                 client.Host = ipAddress;
                 client.URL = "wss://" + ipAddress + "/xxx";
                 client.Port = 443;
-                client.SSL = Convert.ToBoolean(true);
+                client.SSL = true;
                 client.Origin = "https://" + ipAddress;
                 client.VerifyServerCertificate = false;
             }
@@ -724,7 +724,7 @@ namespace CynapBase
                 client.Host = ipAddress;
                 client.URL = "ws://" + ipAddress + "/xxx";
                 client.Port = 80;
-                client.SSL = Convert.ToBoolean(false);
+                client.SSL = false;
                 client.Origin = "http://" + ipAddress;
                 client.VerifyServerCertificate = false;
             }
@@ -1489,9 +1489,9 @@ namespace CynapBase
 
                 if(amWindows)
                 {
-                    string publisherTest;
-                    publisherTest = "\xFF\xFF\x8B" + gnUserDataStatus;
-                    publisherWindows.RaiseEvent(publisherTest);
+                    string sMessage;
+                    sMessage = "\xFF\xFF\x8B" + gnUserDataStatus;
+                    publisherWindows.RaiseEvent(sMessage);
                 }
                 EventUserDataStatusUpdate(this, null);
             }
@@ -1621,25 +1621,25 @@ namespace CynapBase
 
                         if(amSources)
                         {
-                            string publisherTest;
+                            string sMessage;
 
 
-                            publisherTest = "\xFF\xFF\xEB" + (char)gnUserDataStatus + (char)gnUserDataOffice365;
-                            publisherSources.RaiseEvent(publisherTest);
+                            sMessage = "\xFF\xFF\xEB" + (char)gnUserDataStatus + (char)gnUserDataOffice365;
+                            publisherSources.RaiseEvent(sMessage);
                         }
 
                         if(amWindows)
                         {
-                            string publisherTest;
-                            publisherTest = "\xFF\xFF\xEB" + (char)gnUserDataBookmarks;
-                            publisherWindows.RaiseEvent(publisherTest);
+                            string sMessage;
+                            sMessage = "\xFF\xFF\xEB" + (char)gnUserDataBookmarks;
+                            publisherWindows.RaiseEvent(sMessage);
                         }
 
                         if (amBrowsing)
                         {
-                            string publisherTest;
-                            publisherTest = "\xFF\xFF\xEB" + (char)gnUserDataDropbox + (char)gnUserDataGoogleDrive + (char)gnUserDataBox + (char)gnUserDataJianguoyun + (char)gnUserDataOneDrive + (char)gnUserDataWebDAV;
-                            publisherBrowsing.RaiseEvent(publisherTest);
+                            string sMessage;
+                            sMessage = "\xFF\xFF\xEB" + (char)gnUserDataDropbox + (char)gnUserDataGoogleDrive + (char)gnUserDataBox + (char)gnUserDataJianguoyun + (char)gnUserDataOneDrive + (char)gnUserDataWebDAV;
+                            publisherBrowsing.RaiseEvent(sMessage);
                         }
 
                         EventUserDataUpdate(this, null);
@@ -1668,9 +1668,6 @@ namespace CynapBase
         {
             if (sData.Length >= 5)
             {
-                byte[] ReceiveData = Encoding.GetEncoding("latin1").GetBytes(sData);
-                int nLength = ReceiveData[3];
-
                 gsBoxname = sData.Remove(0, 4);
                 EventBoxnameUpdate(this, null);
 

@@ -361,10 +361,7 @@ namespace CynapBase
 		{
 			
 			
-			String temp =	SET_VM_TIME_LEFT_OSD;
-			
-		
-			PassToMainQueue(temp);
+			PassToMainQueue(SET_VM_TIME_LEFT_OSD);
 		}
 		
 		public void	sendResendPINCommand(String sSessionID)
