@@ -2,7 +2,7 @@ using Xunit;
 
 namespace CynapBase.Tests
 {
-    // Jobs 10 to 13: Browsing through ProgramMain
+    // Browsing through ProgramMain
     public class BrowsingTests
     {
         private static string Json(string json)

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace CynapBase.Tests
 {
-    // Jobs 3 to 5: power, user data settings and display commands
+    // Power, user data settings and display commands
     public class CommandTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace CynapBase.Tests
 {
-    // Job 1: connect and log in
+    // Connect and log in
     public class ConnectionTests
     {
         [Fact]

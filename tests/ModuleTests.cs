@@ -4,7 +4,7 @@ using Xunit;
 
 namespace CynapBase.Tests
 {
-    // Jobs 6 to 9: Mirroring, CloudServices and vMeeting through ProgramMain
+    // Mirroring, CloudServices and vMeeting through ProgramMain
     public class ModuleTests
     {
         [Fact]

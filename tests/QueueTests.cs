@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CynapBase.Tests
 {
-    // The poll queue that every job rests on
+    // The poll queue that every command rests on
     public class QueueTests
     {
         private static int Count(List<string> sent, string request)

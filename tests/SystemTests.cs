@@ -3,7 +3,7 @@ using Xunit;
 
 namespace CynapBase.Tests
 {
-    // Job 2: system status
+    // System status
     public class SystemTests
     {
         private static string UserData(int on, int off)
